@@ -66,50 +66,48 @@ namespace TGDataCommon.Tests
             Assert.Equal(20f, Assert.Single(data.itemData).value);
         }
 
-        [Fact]
-        public void SaveDataThenLoadDataFromFileGivesTheContainerBack()
+        private static void WithTempFile(System.Action<string> use)
         {
             var file = Path.GetTempFileName();
             try
             {
-                TGDatacontainer.SaveData(Sample(), file);
-                AssertSample(TGDatacontainer.LoadData<TGDatacontainer>(file));
+                use(file);
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void SaveDataThenLoadDataFromFileGivesTheContainerBack()
+        {
+            WithTempFile(file =>
+            {
+                TGDatacontainer.SaveData(Sample(), file);
+                AssertSample(TGDatacontainer.LoadData<TGDatacontainer>(file));
+            });
         }
 
         [Fact]
         public void LoadDataFromBytesGivesTheContainerBack()
         {
-            var file = Path.GetTempFileName();
-            try
+            WithTempFile(file =>
             {
                 TGDatacontainer.SaveData(Sample(), file);
                 AssertSample(TGDatacontainer.LoadData<TGDatacontainer>(File.ReadAllBytes(file)));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            });
         }
 
         [Fact]
         public void LoadDataRefusesATypeTheRootTypeDoesNotReach()
         {
-            var file = Path.GetTempFileName();
-            try
+            WithTempFile(file =>
             {
                 TGDatacontainer.SaveData(new TankData { id = "T1" }, file);
                 var error = Assert.Throws<SerializationException>(() => TGDatacontainer.LoadData<GameSetting>(file));
                 Assert.Contains("is not permitted in data files", error.Message);
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            });
         }
 
         [Fact]
