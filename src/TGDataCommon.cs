@@ -339,26 +339,20 @@ namespace TGDataCommon
         public static T LoadData<T>(string filename)
         {
             var bf = new BinaryFormatter { Binder = new PreMergeToMergedDeserializationBinder(typeof(T)) };
-            T data;
-            data = default(T);
             using (Stream stream = File.OpenRead(filename))
             {
                 // The cast throws InvalidCastException if the stream's root object is not a T.
-                data = (T)bf.Deserialize(stream);
+                return (T)bf.Deserialize(stream);
             }
-            return data;
         }
 
         public static T LoadData<T>(byte[] bytes)
         {
             var bf = new BinaryFormatter { Binder = new PreMergeToMergedDeserializationBinder(typeof(T)) };
-            T data;
-            data = default(T);
             using (MemoryStream stream = new MemoryStream(bytes))
             {
-                data = (T)bf.Deserialize(stream);
+                return (T)bf.Deserialize(stream);
             }
-            return data;
         }
         #endregion
     }
